@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+using Solvelia.Installer.AppStart.Wpf.Extensions;
+
+namespace Solvelia.Installer.AppStart.Wpf.Controls.Items;
+
+public partial class LicenseControl : UserControl
+{
+	/// <summary>
+	/// The code-behind only loads the XAML markup and holds no other logic.
+	/// </summary>
+	public LicenseControl()
+	{
+		InitializeComponent();
+	}
+}
