@@ -119,7 +119,11 @@ namespace Solvelia.Installer.AppStart {
         }
         
         protected override void OnStartup(System.Windows.StartupEventArgs e) {
-            UpdateStartup(e);
+            if (e.Args.Length > 0 && (e.Args[0] == "/update" || e.Args[0] == "/check")) {
+                UpdateStartup(e);
+                return;
+            }
+            NormalStartup(e);
         }
         
         protected override void OnExit(System.Windows.ExitEventArgs e) {

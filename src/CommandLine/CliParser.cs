@@ -18,6 +18,17 @@ internal class CliParser
             HandleSingleValue(options, args, Update));
 
         _argumentHandlers.Add("/check", (options, _) => Check(options));
+
+        // The installer's switches; /enrollment and /portable take one following value.
+        _argumentHandlers.Add("/help", (options, _) => Help(options));
+        _argumentHandlers.Add("/accept-license-agreement=yes", (options, _) => AcceptLicense(options));
+        _argumentHandlers.Add("/show-license", (options, _) => ShowLicense(options));
+        _argumentHandlers.Add("/sys-import", (options, _) => SysImport(options));
+        _argumentHandlers.Add("/s", (options, _) => Silent(options));
+        _argumentHandlers.Add("/enrollment", (options, args) =>
+            HandleSingleValue(options, args, EnrollmentToken));
+        _argumentHandlers.Add("/portable", (options, args) =>
+            HandleSingleValue(options, args, PortablePath));
     }
 
     private static int HandleSingleValue(CliObject cliOptions, string[] args, Func<CliObject, string, int> handler)

@@ -1,0 +1,50 @@
+namespace Solvelia.Installer.AppStart.Core.Enums;
+
+/// <summary>
+/// Message codes; ResourceExtension maps each to its language string.
+/// </summary>
+public enum MessageCodes
+{
+    None,
+    Unknown,
+    Exception,
+    FetchingData,
+    UIButtonInstall,
+    UIButtonInstallPortable,
+    UIButtonInstallCompleted,
+    UICheckboxLicense,
+    UICheckboxPrivacy,
+    UIProduct,
+    UIOwner,
+    UIArchitectre,
+    UILinkLicense,
+    UILinkPrivacy,
+    UIUpToDate,
+    UIUpToDateProtable,
+    RequestFailed,
+    RequestStarted,
+    RequestCompleted,
+    LokalCheckFailed,
+    LokalCheckStarted,
+    LokalCheckCompleted,
+    DownloadFailed,
+    DownloadStarted,
+    DownloadCompleted,
+    InstallationFailed,
+    InstallationStarted,
+    InstallationCompleted,
+    ExtractingFilesFailed,
+    ExtractingFilesStarted,
+    ExtractingFilesCompleted,
+    VerifyFailed,
+    VerifyStarted,
+    VerifyCompleted,
+    ImportFailed,
+    ImportStarted,
+    ImportCompleted,
+    EnrollmentFailed,
+    EnrollmentStarted,
+    EnrollmentCompleted,
+    InvalidPortablePath,
+    NotExistingPortablePath
+}
