@@ -59,6 +59,8 @@ namespace Solvelia.Installer.AppStart.Initializers
         // Get the latest release information from the server
         var request = new SpRequest(_cache);
         await request.GetLatestReleaseAsync();
+        // Compare the local version with the latest release
+        versionService.CheckVersion();
       });
     }
 

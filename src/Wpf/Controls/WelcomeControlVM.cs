@@ -78,8 +78,9 @@ internal class WelcomeControlVm : VmBase
 
 	public ICommand InstallCommand { get; }
 
-	public WelcomeControlVm(CoreCache cache, Func<Action<Exception>, ICommand> acceptCommand)
+	public WelcomeControlVm(AppState appState, CoreCache cache, Func<Action<Exception>, ICommand> acceptCommand)
 	{
+		_appState = appState;
 		_cache = cache;
 		// The caller's factory builds the accept command with this callback, so its failures are
 		// logged and shown as an error modal.

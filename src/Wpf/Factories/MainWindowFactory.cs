@@ -155,6 +155,7 @@ public static class MainWindowFactory
         InstallerService installerService,
         PortableService portableService)
         => new (
+            appState,
             coreCache,
             exceptionCallback => CreateAcceptCommand(appState, coreCache, installerService, portableService, exceptionCallback));
 
