@@ -55,11 +55,15 @@ namespace Solvelia.Installer.AppStart.Core.Caches
 #endif
         }
         /// <summary>
-        /// Gets request url
+        /// Gets request url; the environment variable INSTALLER_RELEASE_URL, when set, replaces it
         /// </summary>
         public string RequestUrl
         {
-            get { return "https://vpn-client.solvelia.de/v1/solvelia/vpn-client-releases/latest"; }
+            get
+            {
+                string? releaseUrl = Environment.GetEnvironmentVariable("INSTALLER_RELEASE_URL");
+                return string.IsNullOrEmpty(releaseUrl) ? "https://vpn-client.solvelia.de/v1/solvelia/vpn-client-releases/latest" : releaseUrl;
+            }
         }
         /// <summary>
         /// Indicates that application is running on Arm64 architecture
