@@ -38,10 +38,7 @@ public class InstallTests
 
     private static async Task<CoreCache> RunSetupAsync(CoreCache cache, int exitCode)
     {
-        string setup = Path.Combine(Directory.CreateTempSubdirectory("setup").FullName, "client-2.0.0.exe");
-        File.WriteAllBytes(setup, TestRelease.SetupScript(exitCode));
-        TestRelease.MakeExecutable(setup);
-        cache.SetFilePath(setup);
+        cache.SetFilePath(TestRelease.WriteSetup(exitCode));
         Task<ProgressStatus> end = TestRelease.StopAt(cache, ApplicationType.SslVpnPortable, ProgressStatus.InstallationCompleted, ProgressStatus.Error);
 
         new ProcessService(new SpLogger(cache), cache).Execute();

@@ -50,6 +50,17 @@ internal sealed class TestRelease : IDisposable
     public static byte[] SetupScript(int exitCode = 0) =>
         System.Text.Encoding.ASCII.GetBytes($"#!/bin/sh\necho \"$@\" > \"$0.args\"\nexit {exitCode}\n#{new string('x', 6000)}\n");
 
+    /// <summary>
+    /// The setup script as it lies ready for a run, in a folder of its own.
+    /// </summary>
+    public static string WriteSetup(int exitCode = 0)
+    {
+        string setup = Path.Combine(Directory.CreateTempSubdirectory("setup").FullName, "client-2.0.0.exe");
+        File.WriteAllBytes(setup, SetupScript(exitCode));
+        MakeExecutable(setup);
+        return setup;
+    }
+
     public static void MakeExecutable(string path) =>
         File.SetUnixFileMode(path, File.GetUnixFileMode(path) | UnixFileMode.UserExecute);
 

@@ -82,9 +82,7 @@ public class UpdaterTests
     [Fact]
     public async Task Update_RunsTheDownloadedSetupQuietly()
     {
-        string setup = Path.Combine(Directory.CreateTempSubdirectory("updater").FullName, "client-2.1.0.exe");
-        File.WriteAllBytes(setup, TestRelease.SetupScript());
-        TestRelease.MakeExecutable(setup);
+        string setup = TestRelease.WriteSetup();
         UpdateCache cache = new();
         cache.SetFilePath(setup);
         TaskCompletionSource<ProgressStatus> end = new(TaskCreationOptions.RunContinuationsAsynchronously);
