@@ -1,9 +1,11 @@
 using System.IO;
 using System.IO.Compression;
 using System.Threading.Tasks;
+using Solvelia.Installer.AppStart.CommandLine;
 using Solvelia.Installer.AppStart.Core.Caches;
 using Solvelia.Installer.AppStart.Core.Enums;
 using Solvelia.Installer.AppStart.Core.Services;
+using Solvelia.Installer.AppStart.Initializers;
 using Solvelia.Installer.AppStart.Logger;
 using Xunit;
 
@@ -96,5 +98,24 @@ public class PortableTests
 
         Assert.Equal(MessageCodes.EnrollmentFailed, cache.Progress.StatusCode);
         Assert.Equal((int)ExitCodes.SUCCESS, cache.ExitCode);
+    }
+
+    private sealed class PortableInitializer(CoreCache cache) : SilentPortableIntializer(cache)
+    {
+        public bool Check(string folder) => CheckCliValues(new CliParser().Parse(new[] { "/portable", folder, "/accept-license-agreement=yes" }));
+    }
+
+    [Fact]
+    public void PortableStart_TakesOnlyAnExistingRootedFolder()
+    {
+        string folder = Directory.CreateTempSubdirectory("portable").FullName;
+        CoreCache cache = new();
+        using PortableInitializer initializer = new(cache);
+
+        Assert.False(initializer.Check("."));
+        Assert.False(initializer.Check(Path.Combine(folder, "missing")));
+        Assert.NotEqual(folder, cache.PortableExtrationPath);
+        Assert.True(initializer.Check(folder));
+        Assert.Equal(folder, cache.PortableExtrationPath);
     }
 }

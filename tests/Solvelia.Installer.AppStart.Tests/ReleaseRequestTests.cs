@@ -3,6 +3,13 @@ using System.IO;
 using System.Threading.Tasks;
 using Solvelia.Installer.AppStart.Core.Caches;
 using Solvelia.Installer.AppStart.Core.Enums;
+using Solvelia.Installer.AppStart.Core.Services;
+using Solvelia.Installer.AppStart.Logger;
+using Solvelia.Installer.AppStart.Wpf;
+using Solvelia.Installer.AppStart.Wpf.Commands;
+using Solvelia.Installer.AppStart.Wpf.Controls;
+using Solvelia.Installer.AppStart.Wpf.Controls.Items;
+using Solvelia.Installer.AppStart.Wpf.States;
 using Xunit;
 
 namespace Solvelia.Installer.AppStart.Tests;
@@ -45,5 +52,61 @@ public class ReleaseRequestTests
         Assert.Equal(ProgressStatus.Error, cache.Progress.Status);
         Assert.Equal(MessageCodes.RequestFailed, cache.Progress.StatusCode);
         Assert.Equal((int)ExitCodes.ERROR_REQUEST_FAILED, cache.ExitCode);
+    }
+
+    /// <summary>
+    /// The progress page with its commands, as MainWindowFactory builds it.
+    /// </summary>
+    private static ProgressControlVm ProgressPage(AppState appState, CoreCache cache) =>
+        new(appState, cache,
+            callback => new InstallCommand(cache, new InstallerService(new SpLogger(cache), cache), callback),
+            callback => new InstallPortableCommand(cache, new PortableService(new SpLogger(cache), cache), callback),
+            callback => new OpenFolderDialogCommand(cache, callback));
+
+    [Fact]
+    public async Task WelcomePage_ShowsTheReleaseAndItsAcceptOpensTheProgressPage()
+    {
+        using TestRelease release = new();
+        release.Serve("v2.0.0");
+        AppState appState = new();
+        CoreCache cache = new();
+        ProgressControlVm progress = ProgressPage(appState, cache);
+        WelcomeControlVm welcome = new(appState, cache, callback => new AcceptCommand(new MainNavigator(appState, () => progress), callback));
+
+        await TestRelease.RequestAsync(cache);
+
+        Assert.Equal("Solvelia VPN Client", welcome.ProductName);
+        Assert.Equal("v2.0.0 (x64)", welcome.Version);
+        Assert.False(welcome.InstallButtonIsEnabled);
+        welcome.LicenseIsChecked = true;
+        Assert.True(welcome.InstallButtonIsEnabled);
+
+        welcome.InstallCommand.Execute(null);
+
+        Assert.Same(progress, appState.CurrentVm);
+        Assert.Null(appState.CurrentModal);
+    }
+
+    [Fact]
+    public async Task InstalledNewestVersion_ShowsTheUpToDateNotice()
+    {
+        using TestRelease release = new();
+        release.Serve("v2.0.0");
+        CoreCache cache = await TestRelease.RequestAsync();
+        ProgressControlVm progress = ProgressPage(new AppState(), cache);
+        VmBase before = progress.ErrorMessage;
+
+        cache.SetLokalVersion("1.9.0");
+        new VersionService(cache).CheckVersion();
+
+        Assert.Equal(VersionStatus.Update, cache.VersionStatus);
+        Assert.Same(before, progress.ErrorMessage);
+
+        cache.SetLokalVersion("2.0.0");
+        new VersionService(cache).CheckVersion();
+
+        Assert.Equal(VersionStatus.Installed, cache.VersionStatus);
+        ErrorMessageControlVm notice = Assert.IsType<ErrorMessageControlVm>(progress.ErrorMessage);
+        Assert.Equal(ErrorTypes.ERROR_UPTODATE, notice.ErrorTypeContent);
     }
 }
