@@ -69,7 +69,7 @@ internal sealed class TestRelease : IDisposable
     /// first and switches the application type: the service's own handler then leaves the event
     /// alone instead of going on to Finalize, which needs the WPF runtime.
     /// </summary>
-    public static Task<ProgressStatus> StopAt(CoreCache cache, ApplicationType switchTo, params ProgressStatus[] statuses)
+    public static Task<ProgressStatus> StopAt(CacheBase cache, ApplicationType switchTo, params ProgressStatus[] statuses)
     {
         TaskCompletionSource<ProgressStatus> reached = new(TaskCreationOptions.RunContinuationsAsynchronously);
         cache.ProgressChanged += () =>

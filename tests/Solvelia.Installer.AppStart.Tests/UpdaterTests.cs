@@ -85,16 +85,11 @@ public class UpdaterTests
         string setup = TestRelease.WriteSetup();
         UpdateCache cache = new();
         cache.SetFilePath(setup);
-        TaskCompletionSource<ProgressStatus> end = new(TaskCreationOptions.RunContinuationsAsynchronously);
-        cache.ProgressChanged += () =>
-        {
-            if (cache.Progress.Status is ProgressStatus.InstallationCompleted or ProgressStatus.Error)
-                end.TrySetResult(cache.Progress.Status);
-        };
+        Task<ProgressStatus> end = TestRelease.StopAt(cache, ApplicationType.SslVpn, ProgressStatus.InstallationCompleted, ProgressStatus.Error);
 
         new UpdateProcessService(new SpLogger(cache), cache).Execute();
 
-        Assert.Equal(ProgressStatus.InstallationCompleted, await end.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+        Assert.Equal(ProgressStatus.InstallationCompleted, await end);
         Assert.Equal("/accept-license-agreement=yes /s", File.ReadAllText(setup + ".args").Trim());
     }
 }
