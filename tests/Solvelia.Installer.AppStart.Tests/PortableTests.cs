@@ -43,13 +43,17 @@ public class PortableTests
         cache.InitializePortablePath();
         Task<ProgressStatus> end = TestRelease.StopAt(cache, ApplicationType.SslVpn, ProgressStatus.PortableVerifyCompleted, ProgressStatus.Error);
         PortableService service = new(new SpLogger(cache), cache);
+        // an earlier run left its copy in the same folder
+        string folder = Path.Combine(target, "client-2.0.0");
+        Directory.CreateDirectory(Path.Combine(folder, "bin"));
+        File.WriteAllText(Path.Combine(folder, "bin", "Solvelia VPN Client.exe"), "older client");
 
         await service.ExecuteAsync();
 
         Assert.Equal(ProgressStatus.PortableVerifyCompleted, await end);
-        string folder = Path.Combine(target, "client-2.0.0");
         Assert.Equal(folder, cache.PortableExtrationPath);
         Assert.Equal(Path.Combine(folder, "bin", "Solvelia VPN Client.exe"), cache.PortableExePath);
+        Assert.Equal("client", File.ReadAllText(cache.PortableExePath));
 
         // the step that CompleteInstallation takes for a portable copy when configs are beside the program
         Assert.True(cache.ImportConfig);

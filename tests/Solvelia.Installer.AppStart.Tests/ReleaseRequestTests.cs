@@ -9,6 +9,7 @@ using Solvelia.Installer.AppStart.Wpf;
 using Solvelia.Installer.AppStart.Wpf.Commands;
 using Solvelia.Installer.AppStart.Wpf.Controls;
 using Solvelia.Installer.AppStart.Wpf.Controls.Items;
+using Solvelia.Installer.AppStart.Wpf.Controls.Modals;
 using Solvelia.Installer.AppStart.Wpf.States;
 using Xunit;
 
@@ -85,6 +86,12 @@ public class ReleaseRequestTests
 
         Assert.Same(progress, appState.CurrentVm);
         Assert.Null(appState.CurrentModal);
+
+        // an accept that fails shows its error in a modal
+        WelcomeControlVm failing = new(appState, cache, callback => new AcceptCommand(new MainNavigator(appState, () => throw new IOException("no page")), callback));
+        failing.InstallCommand.Execute(null);
+
+        Assert.Equal("no page", Assert.IsType<ErrorMessageModalVm>(appState.CurrentModal).ErrorMessage);
     }
 
     [Fact]

@@ -96,10 +96,10 @@ namespace Solvelia.Installer.AppStart.Core.Downloadings
       {
         ServerCertificateCustomValidationCallback = ServerCertificateValidationCallback
       })
-      using (var client = new HttpClient(httpClientHandler))
+      using (var client = new HttpClient(httpClientHandler) { Timeout = TimeSpan.FromMinutes(DOWNLOAD_TIMEOUT) })
       {
         // GetAsync buffers the whole body by default before returning, so the timeout also covers
-        // that buffering.
+        // that buffering; the client's own timeout is raised to the same limit.
         var response = await client.GetAsync(downloadUrl, cts.Token);
         // A non-success status throws here; the callers turn it into a download-failed exit code
         // and an Error progress.

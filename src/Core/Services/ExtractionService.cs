@@ -52,9 +52,8 @@ public class ExtractionService
             this.CheckDirectories();
             this.InternalSetExtractionPath();
             this._cache.SetProgress(ProgressStatus.ExtractingFilesStarted, MessageCodes.ExtractingFilesStarted, (Exception)null);
-            // ExtractToDirectory throws if a file being extracted already exists in the target
-            // folder.
-            ZipFile.ExtractToDirectory(this._cache.FilePath, this._cache.PortableExtrationPath);
+            // Files that an earlier extraction left in the target folder are overwritten.
+            ZipFile.ExtractToDirectory(this._cache.FilePath, this._cache.PortableExtrationPath, true);
             this._cache.SetProgress(ProgressStatus.ExtractingFilesCompleted, MessageCodes.ExtractingFilesCompleted, (Exception)null);
         }
         catch (Exception ex)

@@ -60,6 +60,9 @@ namespace Solvelia.Installer.AppStart.Core.Services
             FileLogger.LogInfo(string.Format("Version = '{0}'", fileX509.Version));
             FileLogger.LogInfo("SignatureAlgorithm = '" + fileX509.SignatureAlgorithm.Value + "'");
 
+            if (!isVerified)
+                throw new SecurityException("Certificate chain validation failed, path = '" + path + "'");
+
             if (!fileX509.Subject.Equals(processCert.Subject, StringComparison.Ordinal))
                 throw new SecurityException("Certificate subject differs expected '" + processCert.Subject + "' got '" + fileX509.Subject + "'");
 

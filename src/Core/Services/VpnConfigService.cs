@@ -27,7 +27,7 @@ namespace Solvelia.Installer.AppStart.Core.Services
             {
                 _logger.LogInfo("Starting configuration import...");
 
-                var args = "/import " + _cache.VpnConfigPath;
+                var args = "/import \"" + _cache.VpnConfigPath + "\"";
                 var exePath = _cache.ApplicationType == ApplicationType.Local ? _cache.LocalExePath : _cache.PortableExePath;
 
                 CheckProcessFile(exePath);

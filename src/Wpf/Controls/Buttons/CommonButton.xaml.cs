@@ -130,7 +130,17 @@ public partial class CommonButton : UserControl
 	{
 		InitializeComponent();
 		// Handlers are attached here and detached on Unloaded, so they stop once the control
-		// leaves the tree.
+		// leaves the tree; Loaded attaches them again when it comes back.
+		RootButton.Click += new RoutedEventHandler(OnCommonButtonClick);
+		base.IsEnabledChanged += new DependencyPropertyChangedEventHandler(OnIsEnabledChanged);
+		base.Unloaded += new RoutedEventHandler(OnCommonButtonUnloaded);
+		base.Loaded += new RoutedEventHandler(OnCommonButtonLoaded);
+	}
+
+	private void OnCommonButtonLoaded(object sender, RoutedEventArgs e)
+	{
+		// Detaching first keeps a handler from being attached twice.
+		OnCommonButtonUnloaded(sender, e);
 		RootButton.Click += new RoutedEventHandler(OnCommonButtonClick);
 		base.IsEnabledChanged += new DependencyPropertyChangedEventHandler(OnIsEnabledChanged);
 		base.Unloaded += new RoutedEventHandler(OnCommonButtonUnloaded);
