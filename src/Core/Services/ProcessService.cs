@@ -110,6 +110,7 @@ internal class ProcessService : ProcessBase
     {
       process.OutputDataReceived -= new DataReceivedEventHandler(this.OnOutputDataReceived);
       process.ErrorDataReceived -= new DataReceivedEventHandler(this.OnErrorDataReceived);
+      process.Dispose();
     }
   }
 

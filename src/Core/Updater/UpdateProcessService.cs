@@ -61,6 +61,7 @@ namespace Solvelia.Installer.AppStart.Core.Updater
         // Unsubscribe from events to avoid memory leaks
         process.OutputDataReceived -= OnOutputDataReceived;
         process.ErrorDataReceived -= OnErrorDataReceived;
+        process.Dispose();
       }
     }
 

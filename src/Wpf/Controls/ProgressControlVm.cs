@@ -48,6 +48,8 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             get => _errorMessage;
             set
             {
+                // As in AppState, the replaced view model is disposed so it leaves the cache's events.
+                _errorMessage?.Dispose();
                 _errorMessage = value;
                 OnPropertyChanged(nameof(ErrorMessage));
             }
@@ -267,12 +269,13 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
 
         private void OnNewestVersionInstalled()
         {
-            // The visibility of NotIsInstalled follows the cache's VersionStatus, so only that
-            // property is raised here.
+            // The visibility of NotIsInstalled and IsInstalled follows the cache's VersionStatus, so
+            // both properties are raised here.
             ErrorMessage = new ErrorMessageControlVm(ErrorTypes.ERROR_UPTODATE, MessageCodes.UIUpToDate);
             InstallButtonText = MessageCodes.UIButtonInstallCompleted.GetMessage();
 
             OnPropertyChanged(nameof(NotIsInstalled));
+            OnPropertyChanged(nameof(IsInstalled));
         }
 
         private string GetVersionString()
