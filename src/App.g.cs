@@ -77,13 +77,13 @@ namespace Solvelia.Installer.AppStart {
                 Logging.FileLogger.LogLicenseMessage();
                 Utils.ConsoleManager.WriteInfo("Starting silent portable installation");
                 Logging.FileLogger.LogInfo("Starting silent portable installation");
-                _initializer = new Initializers.SilentPortableIntializer(_coreCache);
+                _initializer = new Initializers.SilentPortableInitializer(_coreCache);
             } else {
                 Utils.ConsoleManager.WriteInfo("Starting default installation");
                 Logging.FileLogger.LogInfo("Starting default installation");
                 _initializer = new Initializers.DefaultInitializer(_coreCache);
             }
-            _initializer.Intialize(cliObject);
+            _initializer.Initialize(cliObject);
         }
         
         private void UpdateStartup(System.Windows.StartupEventArgs e) {
@@ -115,7 +115,7 @@ namespace Solvelia.Installer.AppStart {
             Utils.ConsoleManager.WriteInfo("Starting update initializer");
             Logging.FileLogger.LogInfo("Starting update initializer");
             _initializer = new Initializers.UpdateInitializer(_updateCache);
-            _initializer.Intialize(cliObject);
+            _initializer.Initialize(cliObject);
         }
         
         protected override void OnStartup(System.Windows.StartupEventArgs e) {

@@ -36,7 +36,7 @@ namespace Solvelia.Installer.AppStart.Initializers
       _portableService = new PortableService(_logger, cache);
     }
 
-    public void Intialize(CliObject cliObject)
+    public void Initialize(CliObject cliObject)
     {
       // for the ui set the language
       LanguageLoader.SetCurrentLanguage();
@@ -68,7 +68,7 @@ namespace Solvelia.Installer.AppStart.Initializers
     {
       _installerService.Stop();
       _portableService.Stop();
-      // Window is null when Dispose runs before Intialize.
+      // Window is null when Dispose runs before Initialize.
       _mainWindow?.Close();
       _cache.Dispose();
     }

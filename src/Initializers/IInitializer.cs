@@ -9,6 +9,6 @@ namespace Solvelia.Installer.AppStart.Initializers
   /// </summary>
   internal interface IInitializer : IDisposable
   {
-    void Intialize(CliObject cliObject);
+    void Initialize(CliObject cliObject);
   }
 }

@@ -58,7 +58,7 @@ namespace Solvelia.Installer.AppStart.Initializers
     /// async void, so the caller cannot await it; completion and errors arrive only through cache
     /// progress.
     /// </summary>
-    public async void Intialize(CliObject cliObject)
+    public async void Initialize(CliObject cliObject)
     {
       if (!CheckCliValues(cliObject))
       {

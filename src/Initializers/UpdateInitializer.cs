@@ -37,7 +37,7 @@ namespace Solvelia.Installer.AppStart.Initializers
       _updateService.Execute();
     }
 
-    public void Intialize(CliObject cliObject)
+    public void Initialize(CliObject cliObject)
     {
       // Set before Initialize, presumably so initialization can see the startup type.
       _cache.SetStartupType(cliObject.Startup);

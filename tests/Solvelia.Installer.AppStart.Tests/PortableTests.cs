@@ -104,7 +104,7 @@ public class PortableTests
         Assert.Equal((int)ExitCodes.SUCCESS, cache.ExitCode);
     }
 
-    private sealed class PortableInitializer(CoreCache cache) : SilentPortableIntializer(cache)
+    private sealed class PortableInitializer(CoreCache cache) : SilentPortableInitializer(cache)
     {
         public bool Check(string folder) => CheckCliValues(new CliParser().Parse(new[] { "/portable", folder, "/accept-license-agreement=yes" }));
     }

@@ -32,8 +32,8 @@ public class PortableService : InstallerServiceBase
         extractionService.ExtractFiles();
         break;
       case ProgressStatus.ExtractingFilesCompleted:
-        PortableVerfyService portableVerfyService = new(this._logger, this._cache);
-        portableVerfyService.Verify();
+        PortableVerifyService portableVerifyService = new(this._logger, this._cache);
+        portableVerifyService.Verify();
         break;
       case ProgressStatus.PortableVerifyCompleted:
         // false keeps the application running after success.

@@ -31,8 +31,8 @@ public class SilentPortableInstallerService : InstallerServiceBase
         extractionService.ExtractFiles();
         break;
       case ProgressStatus.ExtractingFilesCompleted:
-        PortableVerfyService portableVerfyService = new(this._logger, this._cache);
-        portableVerfyService.Verify();
+        PortableVerifyService portableVerifyService = new(this._logger, this._cache);
+        portableVerifyService.Verify();
         break;
       case ProgressStatus.PortableVerifyCompleted:
         // Default shutdown after configs are copied into the portable copy.

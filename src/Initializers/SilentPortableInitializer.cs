@@ -13,9 +13,9 @@ namespace Solvelia.Installer.AppStart.Initializers
   /// <summary>
   /// Silent mode that downloads the zip asset and unpacks it to a folder given on the command line.
   /// </summary>
-  internal class SilentPortableIntializer : SilentInitializerBase
+  internal class SilentPortableInitializer : SilentInitializerBase
   {
-    public SilentPortableIntializer(CoreCache cache) 
+    public SilentPortableInitializer(CoreCache cache) 
       : base(cache, new SilentPortableInstallerService(new SpLogger(cache), cache))
     {
 

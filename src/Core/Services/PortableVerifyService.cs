@@ -11,12 +11,12 @@ namespace Solvelia.Installer.AppStart.Core.Services;
 /// <summary>
 /// Verifies the certificate of the first .exe found in the extracted folder.
 /// </summary>
-internal class PortableVerfyService : VerifyBase
+internal class PortableVerifyService : VerifyBase
 {
     private readonly SpLogger _logger;
     private readonly CoreCache _cache;
 
-    public PortableVerfyService(SpLogger spLogger, CoreCache cache)
+    public PortableVerifyService(SpLogger spLogger, CoreCache cache)
     {
         _logger = spLogger;
         _cache = cache;
