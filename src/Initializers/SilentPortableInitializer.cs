@@ -31,7 +31,7 @@ namespace Solvelia.Installer.AppStart.Initializers
         return false;
       }
       // set the extraction path
-      _cache.SetPortableExtrationPath(cliObject.Value0);
+      _cache.SetPortableExtractionPath(cliObject.Value0);
       return true;
     }
 
@@ -45,7 +45,7 @@ namespace Solvelia.Installer.AppStart.Initializers
       _cache.InitializePortablePath();
 
       _logger.LogInfo($"Local download file path = '{_cache.FilePath}'");
-      _logger.LogInfo($"Local extraction path = '{_cache.PortableExtrationPath}'");
+      _logger.LogInfo($"Local extraction path = '{_cache.PortableExtractionPath}'");
     }
   }
 }

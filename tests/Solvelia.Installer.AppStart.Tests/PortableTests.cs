@@ -37,7 +37,7 @@ public class PortableTests
         cache.SetApplicationType(ApplicationType.SslVpnPortable);
         await TestRelease.RequestAsync(cache);
         // prepared as InstallPortableCommand prepares it
-        cache.SetPortableExtrationPath(target);
+        cache.SetPortableExtractionPath(target);
         cache.InitTempPath();
         cache.SetFilePath(Path.Combine(cache.TempPath, cache.GetAsset(AssetType.ZipX64).name));
         cache.InitializePortablePath();
@@ -51,7 +51,7 @@ public class PortableTests
         await service.ExecuteAsync();
 
         Assert.Equal(ProgressStatus.PortableVerifyCompleted, await end);
-        Assert.Equal(folder, cache.PortableExtrationPath);
+        Assert.Equal(folder, cache.PortableExtractionPath);
         Assert.Equal(Path.Combine(folder, "bin", "Solvelia VPN Client.exe"), cache.PortableExePath);
         Assert.Equal("client", File.ReadAllText(cache.PortableExePath));
 
@@ -70,7 +70,7 @@ public class PortableTests
         string archive = Path.Combine(root, "client-2.0.0.zip");
         File.WriteAllText(archive, "not a zip");
         CoreCache cache = new();
-        cache.SetPortableExtrationPath(root);
+        cache.SetPortableExtractionPath(root);
         cache.SetFilePath(archive);
 
         new ExtractionService(new SpLogger(cache), cache).ExtractFiles();
@@ -90,7 +90,7 @@ public class PortableTests
         SpLogger logger = new(cache);
 
         // a file stands where the configs' folder would go
-        cache.SetPortableExtrationPath(Path.GetTempFileName());
+        cache.SetPortableExtractionPath(Path.GetTempFileName());
         new PortableConfigService(logger, cache).CopyConfigFiles();
 
         Assert.Equal(ProgressStatus.ImportConfigCompleted, cache.Progress.Status);
@@ -118,8 +118,8 @@ public class PortableTests
 
         Assert.False(initializer.Check("."));
         Assert.False(initializer.Check(Path.Combine(folder, "missing")));
-        Assert.NotEqual(folder, cache.PortableExtrationPath);
+        Assert.NotEqual(folder, cache.PortableExtractionPath);
         Assert.True(initializer.Check(folder));
-        Assert.Equal(folder, cache.PortableExtrationPath);
+        Assert.Equal(folder, cache.PortableExtractionPath);
     }
 }

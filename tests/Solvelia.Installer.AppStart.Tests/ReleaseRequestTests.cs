@@ -103,13 +103,13 @@ public class ReleaseRequestTests
         ProgressControlVm progress = ProgressPage(new AppState(), cache);
         VmBase before = progress.ErrorMessage;
 
-        cache.SetLokalVersion("1.9.0");
+        cache.SetLocalVersion("1.9.0");
         new VersionService(cache).CheckVersion();
 
         Assert.Equal(VersionStatus.Update, cache.VersionStatus);
         Assert.Same(before, progress.ErrorMessage);
 
-        cache.SetLokalVersion("2.0.0");
+        cache.SetLocalVersion("2.0.0");
         new VersionService(cache).CheckVersion();
 
         Assert.Equal(VersionStatus.Installed, cache.VersionStatus);

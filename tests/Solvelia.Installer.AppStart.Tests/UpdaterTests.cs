@@ -18,7 +18,7 @@ public class UpdaterTests
     public void CompareVersion_DownloadsOnlyANewerRelease(string tag, bool download, UpgradeStatus status)
     {
         UpdateCache cache = new();
-        cache.SetLokalVersion("2.0.0");
+        cache.SetLocalVersion("2.0.0");
         cache.LatestRelease.tag_name = tag;
 
         Assert.Equal(download, new UpdateVersionService(new SpLogger(cache), cache).CompareVersion());
@@ -49,7 +49,7 @@ public class UpdaterTests
     {
         UpdateCache upToDate = new();
         upToDate.LatestRelease.tag_name = "2.0.0";
-        upToDate.SetUpateStatus(UpgradeStatus.UpToDate);
+        upToDate.SetUpdateStatus(UpgradeStatus.UpToDate);
 
         var (output, error) = Capture(upToDate.Dispose);
 
@@ -61,7 +61,7 @@ public class UpdaterTests
 
         UpdateCache failed = new();
         failed.SetProgress(ProgressStatus.Error, MessageCodes.InstallationFailed, new Exception("setup failed"));
-        failed.SetUpateStatus(UpgradeStatus.Failed);
+        failed.SetUpdateStatus(UpgradeStatus.Failed);
 
         (output, error) = Capture(failed.Dispose);
 

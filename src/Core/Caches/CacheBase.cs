@@ -16,7 +16,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
     public abstract class CacheBase
     {
         #region Static
-        private static string InernalGetLocalExePath()
+        private static string InternalGetLocalExePath()
         {
             return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Solvelia VPN Client", "Solvelia VPN Client.exe");
         }
@@ -112,7 +112,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         /// </summary>
         public string LocalExePath
         {
-            get { return InernalGetLocalExePath(); }
+            get { return InternalGetLocalExePath(); }
         }
         /// <summary>
         /// Gets the local version of the solvelia vpn client
@@ -195,7 +195,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         /// Sets version state
         /// </summary>
         /// <param name="versionStatus"></param>
-        public void SetLokalState(VersionStatus versionStatus)
+        public void SetLocalState(VersionStatus versionStatus)
         {
             _versionStatus = versionStatus;
 
@@ -206,7 +206,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         /// Sets the lokal version
         /// </summary>
         /// <param name="version"></param>
-        public void SetLokalVersion(string version)
+        public void SetLocalVersion(string version)
         {
             _localVersion = version;
         }

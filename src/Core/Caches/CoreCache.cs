@@ -20,7 +20,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         public bool _applyEnrollment = false;
         private bool _isSystemImport = false;
         private string _tempPath = String.Empty;
-        private string _portableExtrationPath = String.Empty;
+        private string _portableExtractionPath = String.Empty;
         private string _vpnConfigPath = String.Empty;
         private string _portableExePath = String.Empty;
         private string _enrollmentToken = String.Empty;
@@ -39,7 +39,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         /// Path of the portable extraction
         /// </summary>
         /// <example>C:\Users\XY\Downloads</example>
-        public string PortableExtrationPath => _portableExtrationPath;
+        public string PortableExtractionPath => _portableExtractionPath;
 
         /// <summary>
         /// Path of the VPN configuration
@@ -113,7 +113,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
                 FileLogger.LogInfo($"FilePath = {(String.IsNullOrEmpty(FilePath) ? "Not set" : FilePath)}");
                 FileLogger.LogInfo($"LocalExePath = {LocalExePath}");
                 FileLogger.LogInfo($"PortableExePath = {(String.IsNullOrEmpty(PortableExePath) ? "Not set" : PortableExePath)}");
-                FileLogger.LogInfo($"PortableExtrationPath = {(String.IsNullOrEmpty(PortableExtrationPath) ? "Not set" : PortableExtrationPath)}");
+                FileLogger.LogInfo($"PortableExtractionPath = {(String.IsNullOrEmpty(PortableExtractionPath) ? "Not set" : PortableExtractionPath)}");
                 FileLogger.LogInfo($"ImportConfig = {ImportConfig}");
                 FileLogger.LogInfo($"VpnConfigPath = {(String.IsNullOrEmpty(VpnConfigPath) ? "Not set" : VpnConfigPath)}");
                 FileLogger.LogInfo($"ApplyEnrollment = {ApplyEnrollment}");
@@ -243,19 +243,19 @@ namespace Solvelia.Installer.AppStart.Core.Caches
             // The path must first pass the allowed-path check and then exist on disk. Either
             // failure is logged and then raised as an InvalidOperationException with a localized
             // message.
-            if (!PathChecker.PortablePathAllowed(_portableExtrationPath))
+            if (!PathChecker.PortablePathAllowed(_portableExtractionPath))
             {
-                FileLogger.LogError($"Portable extraction path is not rooted: '{_portableExtrationPath}'");
-                throw new InvalidOperationException(ResourceExtension.GetMessage(MessageCodes.InvalidPortablePath, _portableExtrationPath));
+                FileLogger.LogError($"Portable extraction path is not rooted: '{_portableExtractionPath}'");
+                throw new InvalidOperationException(ResourceExtension.GetMessage(MessageCodes.InvalidPortablePath, _portableExtractionPath));
             }
 
-            if (!Directory.Exists(_portableExtrationPath))
+            if (!Directory.Exists(_portableExtractionPath))
             {
-                FileLogger.LogError($"'{_portableExtrationPath}' doesn't exists");
-                throw new InvalidOperationException(ResourceExtension.GetMessage(MessageCodes.NotExistingPortablePath, _portableExtrationPath));
+                FileLogger.LogError($"'{_portableExtractionPath}' doesn't exists");
+                throw new InvalidOperationException(ResourceExtension.GetMessage(MessageCodes.NotExistingPortablePath, _portableExtractionPath));
             }
 
-            FileLogger.LogInfo($"Successfully initialized portable path = '{_portableExtrationPath}'");
+            FileLogger.LogInfo($"Successfully initialized portable path = '{_portableExtractionPath}'");
         }
 
         /// <summary>
@@ -264,16 +264,16 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         public void InitializePortableExtractionPath()
         {
             // This sets the default without raising PortableDownloadPathChanged, unlike
-            // SetPortableExtrationPath.
-            _portableExtrationPath = GetDownloadPath();
+            // SetPortableExtractionPath.
+            _portableExtractionPath = GetDownloadPath();
         }
 
         /// <summary>
         /// Sets the portable extraction path
         /// </summary>
-        public void SetPortableExtrationPath(string filePath)
+        public void SetPortableExtractionPath(string filePath)
         {
-            _portableExtrationPath = filePath;
+            _portableExtractionPath = filePath;
             // Listeners are notified after the field is updated, even if the value did not change.
             PortableDownloadPathChanged?.Invoke();
         }

@@ -114,7 +114,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         /// <summary>
         /// Set updater exit status
         /// </summary>
-        public void SetUpateStatus(UpgradeStatus status)
+        public void SetUpdateStatus(UpgradeStatus status)
         {
             _updateStatus = status;
         }

@@ -25,7 +25,7 @@ public class ExtractionService
     /// </summary>
     private void CheckDirectories()
     {
-        if (!Directory.Exists(this._cache.PortableExtrationPath))
+        if (!Directory.Exists(this._cache.PortableExtractionPath))
             throw new DirectoryNotFoundException("Missing extration path for portable version.");
         if (!File.Exists(this._cache.FilePath))
             throw new FileNotFoundException("Missing downloaded .zip file in temp path");
@@ -38,11 +38,11 @@ public class ExtractionService
     private void InternalSetExtractionPath()
     {
         string fileNameWithoutExtension = FileLocator.GetFileNameWithoutExtension(this._cache.FilePath);
-        string fileDestinationPath = Path.Combine(this._cache.PortableExtrationPath, fileNameWithoutExtension);
+        string fileDestinationPath = Path.Combine(this._cache.PortableExtractionPath, fileNameWithoutExtension);
         if (string.IsNullOrWhiteSpace(fileDestinationPath))
             throw new ArgumentException("Failed set extration path");
         this._logger.LogInfo("Starting extraction from '" + this._cache.FilePath + "' to '" + fileDestinationPath + "'");
-        this._cache.SetPortableExtrationPath(fileDestinationPath);
+        this._cache.SetPortableExtractionPath(fileDestinationPath);
     }
 
     public void ExtractFiles()
@@ -53,7 +53,7 @@ public class ExtractionService
             this.InternalSetExtractionPath();
             this._cache.SetProgress(ProgressStatus.ExtractingFilesStarted, MessageCodes.ExtractingFilesStarted, (Exception)null);
             // Files that an earlier extraction left in the target folder are overwritten.
-            ZipFile.ExtractToDirectory(this._cache.FilePath, this._cache.PortableExtrationPath, true);
+            ZipFile.ExtractToDirectory(this._cache.FilePath, this._cache.PortableExtractionPath, true);
             this._cache.SetProgress(ProgressStatus.ExtractingFilesCompleted, MessageCodes.ExtractingFilesCompleted, (Exception)null);
         }
         catch (Exception ex)

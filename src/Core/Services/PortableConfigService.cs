@@ -29,7 +29,7 @@ internal class PortableConfigService
     {
       this._cache.SetProgress(ProgressStatus.ImportConfigStarted, MessageCodes.ImportStarted);
       string vpnConfigPath = this._cache.VpnConfigPath;
-      string path2 = Path.Combine(this._cache.PortableExtrationPath, "data\\config");
+      string path2 = Path.Combine(this._cache.PortableExtractionPath, "data\\config");
       if (!Directory.Exists(path2))
         Directory.CreateDirectory(path2);
       FileLocator.CopyFiles(vpnConfigPath, path2);

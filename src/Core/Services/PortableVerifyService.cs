@@ -26,7 +26,7 @@ internal class PortableVerifyService : VerifyBase
     {
         // Returns the first match in enumeration order over all subfolders; which one comes first
         // is not controlled here.
-        foreach (string file in Directory.EnumerateFiles(_cache.PortableExtrationPath, "*.exe", SearchOption.AllDirectories))
+        foreach (string file in Directory.EnumerateFiles(_cache.PortableExtractionPath, "*.exe", SearchOption.AllDirectories))
         {
             _logger.LogInfo("Found '" + file + "'");
             return file;

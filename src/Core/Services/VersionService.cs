@@ -27,7 +27,7 @@ namespace Solvelia.Installer.AppStart.Core.Services
                 var fileVersion = FileVersionInfo.GetVersionInfo(_cache.LocalExePath);
                 string localInstalledClientVersion = string.Format("{0}.{1}.{2}", fileVersion.FileMajorPart, fileVersion.FileMinorPart, fileVersion.FileBuildPart);
 
-                _cache.SetLokalVersion(localInstalledClientVersion);
+                _cache.SetLocalVersion(localInstalledClientVersion);
 
                 _cache.SetProgress(ProgressStatus.LokalCheckCompleted, MessageCodes.LokalCheckCompleted);
             }
@@ -51,11 +51,11 @@ namespace Solvelia.Installer.AppStart.Core.Services
 
                 if (new Version(_cache.LocalVersion) >= latestVersion)
                 {
-                    _cache.SetLokalState(VersionStatus.Installed);
+                    _cache.SetLocalState(VersionStatus.Installed);
                     return;
                 }
 
-                _cache.SetLokalState(VersionStatus.Update);
+                _cache.SetLocalState(VersionStatus.Update);
             }
             catch (Exception ex)
             {

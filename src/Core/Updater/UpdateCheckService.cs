@@ -31,7 +31,7 @@ namespace Solvelia.Installer.AppStart.Core.Updater
     /// <summary>
     /// Determines whether the file is already downloaded by checking its existence and checksum.
     /// </summary>
-    private bool FileIsAlreadyDonwloaded()
+    private bool FileIsAlreadyDownloaded()
     {
       // Any failure, from a missing asset to a missing file or a wrong checksum, means 'not
       // downloaded'.
@@ -81,7 +81,7 @@ namespace Solvelia.Installer.AppStart.Core.Updater
         return;
       }
 
-      if (FileIsAlreadyDonwloaded())
+      if (FileIsAlreadyDownloaded())
       {
         HandleVerifyCompleted();
         return;

@@ -17,8 +17,8 @@ namespace Solvelia.Installer.AppStart.Core.Updater
     {
       try
       {
-        var updateOuput = new UpdateOutput(status, version, message);
-        return JsonConvert.SerializeObject(updateOuput);
+        var updateOutput = new UpdateOutput(status, version, message);
+        return JsonConvert.SerializeObject(updateOutput);
       }
       catch (Exception ex)
       {

@@ -80,7 +80,7 @@ namespace Solvelia.Installer.AppStart.Core.Updater
       // cleanUp -> newInstaller
       DataWiper.ClearFile(_cache.FilePath);
 
-      _cache.SetUpateStatus(UpgradeStatus.Updated);
+      _cache.SetUpdateStatus(UpgradeStatus.Updated);
       // Status and exit code must be set before Shutdown, which reports them.
       _cache.SetExitCode(ExitCodes.SUCCESS);
 

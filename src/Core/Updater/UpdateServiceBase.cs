@@ -47,7 +47,7 @@ internal abstract class UpdateServiceBase
     new VersionService(this._cache).GetAndSetLocalVersion();
     if (!string.IsNullOrEmpty(this._cache.LocalVersion))
       return true;
-    this._cache.SetUpateStatus(UpgradeStatus.Failed);
+    this._cache.SetUpdateStatus(UpgradeStatus.Failed);
     this._cache.SetExitCode(ExitCodes.ERROR_FAILED_READ_LOCAL_VERSION);
     this.Shutdown();
     return false;
@@ -63,7 +63,7 @@ internal abstract class UpdateServiceBase
 
   protected void HandleError()
   {
-    this._cache.SetUpateStatus(UpgradeStatus.Failed);
+    this._cache.SetUpdateStatus(UpgradeStatus.Failed);
     this.Shutdown();
   }
 

@@ -30,10 +30,10 @@ public class UpdateVersionService
     Version version = new(this._cache.LatestRelease.tag_name);
     if (new Version(this._cache.LocalVersion) >= version)
     {
-      this._cache.SetUpateStatus(UpgradeStatus.UpToDate);
+      this._cache.SetUpdateStatus(UpgradeStatus.UpToDate);
       return false;
     }
-    this._cache.SetUpateStatus(UpgradeStatus.Avaliable);
+    this._cache.SetUpdateStatus(UpgradeStatus.Avaliable);
     return true;
   }
 }

@@ -74,7 +74,7 @@ namespace Solvelia.Installer.AppStart.Core.ValueObjects
     /// <summary>
     /// Derived from Status, so changing Status changes it without a separate set.
     /// </summary>
-    public bool IstIndeterminate 
+    public bool IsIndeterminate 
     { 
       get => GetIndeterminate(); 
     }

@@ -43,7 +43,7 @@ internal class InstallPortableCommand : CommandBase
 		_cache.InitializePortablePath();
 
 		FileLogger.LogInfo("Local download file path = '" + _cache.FilePath + "'");
-		FileLogger.LogInfo("Local extraction path = '" + _cache.PortableExtrationPath + "'");
+		FileLogger.LogInfo("Local extraction path = '" + _cache.PortableExtractionPath + "'");
 
 		// Runs the portable download and extraction using the paths set above.
 		await _portableService.ExecuteAsync();

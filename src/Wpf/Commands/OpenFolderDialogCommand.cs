@@ -20,10 +20,10 @@ internal class OpenFolderDialogCommand : CommandBase
 
 	protected override Task ExecuteAsync(object? parameter)
 	{
-		OpenFolderDialog dialog = new() { InitialDirectory = _cache.PortableExtrationPath };
+		OpenFolderDialog dialog = new() { InitialDirectory = _cache.PortableExtractionPath };
 
 		if (dialog.ShowDialog() == true)
-			_cache.SetPortableExtrationPath(dialog.FolderName);
+			_cache.SetPortableExtractionPath(dialog.FolderName);
 
 		return Task.CompletedTask;
 	}

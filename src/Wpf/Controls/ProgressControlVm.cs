@@ -25,7 +25,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
 
         private VmBase _errorMessage;
         private string _productName = MessageCodes.FetchingData.GetMessage();
-        private string _installButtonTex = MessageCodes.UIButtonInstall.GetMessage();
+        private string _installButtonText = MessageCodes.UIButtonInstall.GetMessage();
 
         private bool _installButtonIsEnabled = true;
         #endregion Fields
@@ -57,17 +57,17 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
 
         public string InstallButtonText
         { 
-            get => _installButtonTex;
+            get => _installButtonText;
             set
             {
-                _installButtonTex = value;
+                _installButtonText = value;
                 OnPropertyChanged(nameof(InstallButtonText));
             } 
         }
 
         public double Progress => _cache.Progress.OverAllProgress;
 
-        public bool IsIndeterminate => _cache.Progress.IstIndeterminate;
+        public bool IsIndeterminate => _cache.Progress.IsIndeterminate;
 
         public string ProgressText => _cache.Progress.ProgressText;
 
@@ -118,7 +118,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
 
             // The first command is the regular install. OnApplicationTypeChanged swaps it for the
             // portable one later.
-            InstallCommand = installCommand.Invoke(ExcetionCallback);
+            InstallCommand = installCommand.Invoke(ExceptionCallback);
 
 #pragma warning disable CS8625 // Ein NULL-Literal kann nicht in einen Non-Nullable-Verweistyp konvertiert werden.
             Initialize();
@@ -151,7 +151,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             RegisterEvents();
         }
 
-        private void ExcetionCallback(Exception ex)
+        private void ExceptionCallback(Exception ex)
         {
             FileLogger.LogException(ex);
             _appState.CurrentModal = new ErrorMessageModalVm(() => { return new CloseModalCommand(_appState, FileLogger.LogException); }, ErrorTypes.ERROR_FAILURE, ex.Message);
@@ -171,7 +171,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
                 _appState.CurrentModal = new ErrorMessageModalVm(() => { return new CloseModalCommand(_appState, FileLogger.LogException); }, ErrorTypes.ERROR_WARNING, _cache.Progress.Exception.Message);
         }
 
-        private void HandleEnrollementImportMessage()
+        private void HandleEnrollmentImportMessage()
         {
             InstallButtonText = MessageCodes.UIButtonInstallCompleted.GetMessage();
             ErrorMessage = new ErrorMessageControlVm(ErrorTypes.ERROR_SUCCESS, MessageCodes.UIUpToDate);
@@ -212,11 +212,11 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
                 InstallButtonText = MessageCodes.UIButtonInstallCompleted.GetMessage();
                 // UIUpToDateProtable declares one placeholder, which here receives the extraction
                 // path.
-                ErrorMessage = new ErrorMessageControlVm(ErrorTypes.ERROR_SUCCESS, MessageCodes.UIUpToDateProtable, _cache.PortableExtrationPath);
+                ErrorMessage = new ErrorMessageControlVm(ErrorTypes.ERROR_SUCCESS, MessageCodes.UIUpToDateProtable, _cache.PortableExtractionPath);
             }
             else if (_cache.Progress.Status == ProgressStatus.ImportConfigCompleted || _cache.Progress.Status == ProgressStatus.EnrollmentCompleted)
             {
-                HandleEnrollementImportMessage();
+                HandleEnrollmentImportMessage();
             }
             else
             {
@@ -251,7 +251,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             {
                 // A new command instance replaces the old one, so the binding only sees the switch
                 // through the InstallCommand notification below.
-                InstallCommand = _portableCommand.Invoke(ExcetionCallback);
+                InstallCommand = _portableCommand.Invoke(ExceptionCallback);
                 InstallButtonText = MessageCodes.UIButtonInstallPortable.GetMessage();
 
                 OnPropertyChanged(nameof(InstallCommand));
@@ -259,7 +259,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             }
             else
             {
-                InstallCommand = _installCommand.Invoke(ExcetionCallback);
+                InstallCommand = _installCommand.Invoke(ExceptionCallback);
                 InstallButtonText = MessageCodes.UIButtonInstall.GetMessage();
 
                 OnPropertyChanged(nameof(InstallCommand));

@@ -84,7 +84,7 @@ internal class WelcomeControlVm : VmBase
 		_cache = cache;
 		// The caller's factory builds the accept command with this callback, so its failures are
 		// logged and shown as an error modal.
-		InstallCommand = acceptCommand(ExcetionCallback);
+		InstallCommand = acceptCommand(ExceptionCallback);
 		Initialize();
 	}
 
@@ -116,7 +116,7 @@ internal class WelcomeControlVm : VmBase
 		OnPropertyChanged("ProductName"); OnPropertyChanged("Version"); OnPropertyChanged("Source"); OnPropertyChanged("LatestRelease"); OnPropertyChanged("InformationIsVisible");
 	}
 
-	private void ExcetionCallback(Exception ex) 
+	private void ExceptionCallback(Exception ex) 
 	{ FileLogger.LogException(ex); _appState.CurrentModal = new ErrorMessageModalVm(() => new CloseModalCommand(_appState, FileLogger.LogException), ErrorTypes.ERROR_FAILURE, ex.Message); }
 
 	private string GetVersionString()

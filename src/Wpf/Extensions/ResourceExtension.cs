@@ -16,7 +16,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Extensions
         /// takes. The numbers are read by GetMessage: an entry with 1 replaces "%0" with args[0],
         /// and an entry with 0 ignores any arguments.
         /// </summary>
-        private static readonly Dictionary<MessageCodes, ErrorCodeObject> _erroCodes = new()
+        private static readonly Dictionary<MessageCodes, ErrorCodeObject> _errorCodes = new()
         {
             { MessageCodes.Unknown, new ErrorCodeObject("Unknown") },
             { MessageCodes.None, new ErrorCodeObject("None") },
@@ -91,7 +91,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Extensions
             {
                 // Codes with no entry in the table return this marker instead of throwing, so a
                 // new enum value shows this text until it is added here.
-                if (!_erroCodes.TryGetValue(errorCode, out var e))
+                if (!_errorCodes.TryGetValue(errorCode, out var e))
                 {
                     return "ERRCODE_UNDEFINED";
                 }

@@ -28,11 +28,11 @@ internal class ApplicationTypeControlVm : VmBase
 
 	public string PortablePath 
 	{ 
-		get { return _coreCache.PortableExtrationPath; } 
+		get { return _coreCache.PortableExtractionPath; } 
 		set 
 		{ 
 			// The cache holds the path; this property only forwards reads and writes to it.
-			_coreCache.SetPortableExtrationPath(value); 
+			_coreCache.SetPortableExtractionPath(value); 
 			OnPropertyChanged("PortablePath"); 
 		} 
 	}
@@ -58,10 +58,10 @@ internal class ApplicationTypeControlVm : VmBase
 	public ApplicationTypeControlVm(CoreCache coreCache, AppState appState, Func<Action<Exception>, ICommand> openFileDialogCommand)
 	{
 		// A default extraction path is prepared before the view first reads PortablePath.
-		_coreCache = coreCache; _coreCache.InitializePortableExtractionPath(); _appState = appState; OpenDirectoryPathDialogCommand = openFileDialogCommand(ExcetionCallback); RegisterEvents();
+		_coreCache = coreCache; _coreCache.InitializePortableExtractionPath(); _appState = appState; OpenDirectoryPathDialogCommand = openFileDialogCommand(ExceptionCallback); RegisterEvents();
 	}
 
-	private void ExcetionCallback(Exception ex) 
+	private void ExceptionCallback(Exception ex) 
 	{ FileLogger.LogException(ex); _appState.CurrentModal = new ErrorMessageModalVm(() => new CloseModalCommand(_appState, FileLogger.LogException), ErrorTypes.ERROR_FAILURE, ex.Message); }
 
 	private void RegisterEvents()
