@@ -35,7 +35,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         private readonly List<InstallerAsset<SpAssetDto>> _installerAssets = new();
         private readonly InstallerProgress _progress = new();
         #endregion
-        #region Singletons
+        #region Properties
         /// <summary>
         /// Gets machine id
         /// </summary>

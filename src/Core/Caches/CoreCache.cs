@@ -17,14 +17,14 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         #region field variables
 
         private bool _importConfig = false;
-        public bool _applyEnrollment = false;
+        private bool _applyEnrollment = false;
         private bool _isSystemImport = false;
         private string _tempPath = String.Empty;
         private string _portableExtractionPath = String.Empty;
         private string _vpnConfigPath = String.Empty;
         private string _portableExePath = String.Empty;
         private string _enrollmentToken = String.Empty;
-        public string _enrollmentTokenPath = String.Empty;
+        private string _enrollmentTokenPath = String.Empty;
         #endregion
 
         #region properties

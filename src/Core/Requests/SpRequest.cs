@@ -34,7 +34,7 @@ namespace Solvelia.Installer.AppStart.Core.Requests
             _cache = cache;
         }
         #endregion
-        #region Singleton
+        #region Assets
         /// <summary>
         /// Determines the asset type based on the asset name
         /// </summary>

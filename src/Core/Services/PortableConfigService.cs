@@ -29,10 +29,10 @@ internal class PortableConfigService
     {
       this._cache.SetProgress(ProgressStatus.ImportConfigStarted, MessageCodes.ImportStarted);
       string vpnConfigPath = this._cache.VpnConfigPath;
-      string path2 = Path.Combine(this._cache.PortableExtractionPath, "data\\config");
-      if (!Directory.Exists(path2))
-        Directory.CreateDirectory(path2);
-      FileLocator.CopyFiles(vpnConfigPath, path2);
+      string portableConfigPath = Path.Combine(this._cache.PortableExtractionPath, "data\\config");
+      if (!Directory.Exists(portableConfigPath))
+        Directory.CreateDirectory(portableConfigPath);
+      FileLocator.CopyFiles(vpnConfigPath, portableConfigPath);
       this._cache.SetProgress(ProgressStatus.ImportConfigCompleted, MessageCodes.ImportCompleted);
     }
     catch (Exception ex)

@@ -15,7 +15,7 @@ namespace Solvelia.Installer.AppStart.Core.Services;
 /// </summary>
 internal class ProcessService : ProcessBase
 {
-  private const string SEPERATOR = " ";
+  private const string SEPARATOR = " ";
   private readonly CoreCache _cache;
 
   public ProcessService(SpLogger spLogger, CoreCache cache)
@@ -51,13 +51,13 @@ internal class ProcessService : ProcessBase
     if (this._cache.EnrollmentToken.Length > 0)
     {
       stringBuilder.Append("/enrollment");
-      stringBuilder.Append(" ");
+      stringBuilder.Append(SEPARATOR);
       stringBuilder.Append(this._cache.EnrollmentToken);
       return stringBuilder.ToString();
     }
 
     stringBuilder.Append("/enrollment");
-    stringBuilder.Append(" ");
+    stringBuilder.Append(SEPARATOR);
     stringBuilder.Append(FileLocator.GetToken(this._cache.EnrollmentTokenPath));
     return stringBuilder.ToString();
   }
@@ -69,12 +69,12 @@ internal class ProcessService : ProcessBase
     // Arguments build up as "/s", then "/sys-import", then "/enrollment <token>", space separated.
     if (this._cache.IsSystemImport)
     {
-      stringBuilder.Append(" ");
+      stringBuilder.Append(SEPARATOR);
       stringBuilder.Append("/sys-import");
     }
     if (this._cache.ApplyEnrollment)
     {
-      stringBuilder.Append(" ");
+      stringBuilder.Append(SEPARATOR);
       stringBuilder.Append(this.EnrollmentArgs());
     }
     // The downloaded file itself is the process to run, not msiexec.

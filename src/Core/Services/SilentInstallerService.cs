@@ -30,10 +30,10 @@ public class SilentInstallerService : InstallerServiceBase
     {
       string vpnConfigPath = this._cache.VpnConfigPath;
       // Configs are put under the temp path before setup runs.
-      string path2 = Path.Combine(this._cache.TempPath, "data\\config");
-      if (!Directory.Exists(path2))
-        Directory.CreateDirectory(path2);
-      FileLocator.CopyFiles(vpnConfigPath, path2);
+      string tempConfigPath = Path.Combine(this._cache.TempPath, "data\\config");
+      if (!Directory.Exists(tempConfigPath))
+        Directory.CreateDirectory(tempConfigPath);
+      FileLocator.CopyFiles(vpnConfigPath, tempConfigPath);
     }
     catch (Exception ex)
     {

@@ -37,19 +37,19 @@ namespace Solvelia.Installer.AppStart.Core.Updater
       // downloaded'.
       try
       {
-        // Get the latest release information
-        SpAssetDto latestRelease = _cache.IsArm64 ?
+        // Get the latest release asset
+        SpAssetDto latestAsset = _cache.IsArm64 ?
           _cache.GetAsset(AssetType.Arm64) : _cache.GetAsset(AssetType.X64);
 
-        string filePath = Path.Combine(_cache.LocalDownloadPath, latestRelease.name);
+        string filePath = Path.Combine(_cache.LocalDownloadPath, latestAsset.name);
 
         // Log asset details for debugging
-        _logger.LogInfo($"Looking for file locally, name: '{latestRelease.name}', digets: '{latestRelease.digest}'");
+        _logger.LogInfo($"Looking for file locally, name: '{latestAsset.name}', digets: '{latestAsset.digest}'");
         // Logged before the check runs, so it does not prove the file exists.
         _logger.LogInfo($"Downloaded file '{filePath}' exists");
 
         // Check if the file exists and its checksum matches the release
-        ChecksumHelper.CheckFileChecksum(filePath, latestRelease.digest);
+        ChecksumHelper.CheckFileChecksum(filePath, latestAsset.digest);
 
         _logger.LogInfo($"File is already downloaded and checksum matches. SKIPPING download.");
         return true;

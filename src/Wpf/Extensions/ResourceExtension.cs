@@ -99,11 +99,11 @@ namespace Solvelia.Installer.AppStart.Wpf.Extensions
 
                 if (args != null && args.Length > 0)
                 {
-                    // Only the first Length arguments are used, so a caller can never fill more
-                    // placeholders than the entry declares. If fewer arguments are passed than
-                    // Length, args[i] throws and the outer catch returns the exception text as the
-                    // message.
-                    for (var i = 0; i < e.Length; i++)
+                    // Only the first PlaceholderCount arguments are used, so a caller can never fill
+                    // more placeholders than the entry declares. If fewer arguments are passed than
+                    // PlaceholderCount, args[i] throws and the outer catch returns the exception text
+                    // as the message.
+                    for (var i = 0; i < e.PlaceholderCount; i++)
                         message = message.Replace(string.Format("%{0}", i), args[i]);
                 }
 
@@ -123,18 +123,18 @@ namespace Solvelia.Installer.AppStart.Wpf.Extensions
         #region Classes
 
         /// <summary>
-        /// Length is a placeholder count, not a string length. "RequestFailed" with 1 expects a
+        /// PlaceholderCount is the number of %n placeholders. "RequestFailed" with 1 expects a
         /// text containing "%0".
         /// </summary>
         private class ErrorCodeObject
         {
-            public int Length { get; set; }
+            public int PlaceholderCount { get; set; }
             public string Message { get; set; } = string.Empty;
 
-            public ErrorCodeObject(string message, int length = 0)
+            public ErrorCodeObject(string message, int placeholderCount = 0)
             {
                 Message = message;
-                Length = length;
+                PlaceholderCount = placeholderCount;
             }
         }
 

@@ -15,9 +15,9 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls.Items;
 internal class LicenseControlVm : VmBase 
 {
 
-	public RichTextBox Viewer => _webBrowser;
+	public RichTextBox Viewer => _viewer;
 
-	private readonly RichTextBox _webBrowser = new RichTextBox { IsReadOnly = true, VerticalScrollBarVisibility = ScrollBarVisibility.Disabled, BorderThickness = new Thickness(0.0) };
+	private readonly RichTextBox _viewer = new RichTextBox { IsReadOnly = true, VerticalScrollBarVisibility = ScrollBarVisibility.Disabled, BorderThickness = new Thickness(0.0) };
 
 	public LicenseControlVm()
 	{
