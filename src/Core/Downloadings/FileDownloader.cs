@@ -48,7 +48,6 @@ namespace Solvelia.Installer.AppStart.Core.Downloadings
       // overwritten.
       using (var fileStream = File.Create(_cache.FilePath))
       {
-        long bytesRead = 0;
         var buffer = new byte[4096];
 
         // Read the response content and write it to the file in chunks
@@ -67,8 +66,6 @@ namespace Solvelia.Installer.AppStart.Core.Downloadings
             // Each chunk is written before the buffer is cleared, and only the bytesReadThisRound
             // bytes of it are used.
             await fileStream.WriteAsync(buffer, 0, bytesReadThisRound, cancellationToken);
-            // Counted, but the total is not used for progress or length checks.
-            bytesRead += bytesReadThisRound;
             // clear sensitive data in buffers instead of waiting for the GC to do so
             DataWiper.ClearByteArray(ref buffer);
           }

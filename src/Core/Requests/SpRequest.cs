@@ -103,7 +103,7 @@ namespace Solvelia.Installer.AppStart.Core.Requests
         private async Task<byte[]> InternalLatestReleaseAsync()
         {
             var cts = new CancellationTokenSource();
-            cts.CancelAfter(TimeSpan.FromMinutes(10));
+            cts.CancelAfter(TimeSpan.FromMinutes(DOWNLOAD_TIMEOUT));
 
             using (var handler = new HttpClientHandler())
             {

@@ -12,7 +12,7 @@ public class EnrollmentService : ProcessBase
   private readonly CoreCache _cache;
 
   public EnrollmentService(SpLogger spLogger, CoreCache cache)
-    : base(spLogger, (CacheBase) cache)
+    : base(spLogger, cache)
   {
     this._cache = cache;
   }
@@ -35,7 +35,7 @@ public class EnrollmentService : ProcessBase
         // The token is read from the file at EnrollmentTokenPath, never from an inline token.
         string enrollmentProcessArgs = "/enrollment " + FileLocator.GetToken(this._cache.EnrollmentTokenPath);
         this.CheckProcessFile(this._cache.LocalExePath);
-        this._cache.SetProgress(ProgressStatus.EnrollmentStarted, MessageCodes.EnrollmentStarted, (Exception) null);
+        this._cache.SetProgress(ProgressStatus.EnrollmentStarted, MessageCodes.EnrollmentStarted);
         this.ExecuteVPNProcess(this._cache.LocalExePath, enrollmentProcessArgs, ProgressStatus.EnrollmentCompleted, MessageCodes.EnrollmentCompleted);
         this._logger.LogInfo("Enrollment completed");
       }

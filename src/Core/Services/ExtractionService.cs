@@ -51,10 +51,10 @@ public class ExtractionService
         {
             this.CheckDirectories();
             this.InternalSetExtractionPath();
-            this._cache.SetProgress(ProgressStatus.ExtractingFilesStarted, MessageCodes.ExtractingFilesStarted, (Exception)null);
+            this._cache.SetProgress(ProgressStatus.ExtractingFilesStarted, MessageCodes.ExtractingFilesStarted);
             // Files that an earlier extraction left in the target folder are overwritten.
             ZipFile.ExtractToDirectory(this._cache.FilePath, this._cache.PortableExtractionPath, true);
-            this._cache.SetProgress(ProgressStatus.ExtractingFilesCompleted, MessageCodes.ExtractingFilesCompleted, (Exception)null);
+            this._cache.SetProgress(ProgressStatus.ExtractingFilesCompleted, MessageCodes.ExtractingFilesCompleted);
         }
         catch (Exception ex)
         {

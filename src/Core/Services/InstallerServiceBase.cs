@@ -29,9 +29,9 @@ public abstract class InstallerServiceBase
 
   protected abstract void HandleProgressChanged();
 
-  private void RegisterEvents() => this._cache.ProgressChanged += new Action(this.OnProgressChanged);
+  private void RegisterEvents() => this._cache.ProgressChanged += this.OnProgressChanged;
 
-  private void UnregisterEvents() => this._cache.ProgressChanged -= new Action(this.OnProgressChanged);
+  private void UnregisterEvents() => this._cache.ProgressChanged -= this.OnProgressChanged;
 
   private void OnProgressChanged()
   {
@@ -70,7 +70,7 @@ public abstract class InstallerServiceBase
     else if (System.Windows.Application.Current.Dispatcher.CheckAccess())
       System.Windows.Application.Current.Shutdown(this._cache.ExitCode);
     else
-      System.Windows.Application.Current.Dispatcher.Invoke((Action) (() => System.Windows.Application.Current.Shutdown(this._cache.ExitCode)));
+      System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Application.Current.Shutdown(this._cache.ExitCode));
   }
 
   public abstract Task ExecuteAsync();

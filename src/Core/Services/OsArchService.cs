@@ -12,7 +12,7 @@ public class OsArchService
     /// <summary>
     /// Machine value compared against the native machine reported by IsWow64Process2.
     /// </summary>
-    private const ushort IMAGE_FILE_MACHINE_ARM64 = 43620;
+    private const ushort IMAGE_FILE_MACHINE_ARM64 = 0xAA64;
 
     public OsArchService(CacheBase cache)
     {
@@ -35,7 +35,7 @@ public class OsArchService
         {
             // The native machine is used, not the process machine, so an x64 process under
             // emulation on Arm64 still reports Arm64.
-            if (!OsArchService.IsWow64Process2(OsArchService.GetCurrentProcess(), out var _, out var nativeMachine))
+            if (!IsWow64Process2(GetCurrentProcess(), out var _, out var nativeMachine))
                 throw new InvalidOperationException("IsWow64Process2 failed.");
             this._cache.InitializeArch(nativeMachine == IMAGE_FILE_MACHINE_ARM64);
             return true;

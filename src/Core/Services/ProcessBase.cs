@@ -78,8 +78,8 @@ public abstract class ProcessBase
     Process process = CreateEXEProcess(processPath, processArgs);
     try
     {
-      process.OutputDataReceived += new DataReceivedEventHandler(this.OnOutputDataReceived);
-      process.ErrorDataReceived += new DataReceivedEventHandler(this.OnErrorDataReceived);
+      process.OutputDataReceived += this.OnOutputDataReceived;
+      process.ErrorDataReceived += this.OnErrorDataReceived;
       // Handlers are attached before Start and the async reads begin right after, so no output
       // lines are lost.
       process.Start();
@@ -91,9 +91,9 @@ public abstract class ProcessBase
     }
     finally
     {
-      process.OutputDataReceived -= new DataReceivedEventHandler(this.OnOutputDataReceived);
-      process.ErrorDataReceived -= new DataReceivedEventHandler(this.OnErrorDataReceived);
-      process?.Dispose();
+      process.OutputDataReceived -= this.OnOutputDataReceived;
+      process.ErrorDataReceived -= this.OnErrorDataReceived;
+      process.Dispose();
     }
   }
 }

@@ -19,7 +19,7 @@ internal class ProcessService : ProcessBase
   private readonly CoreCache _cache;
 
   public ProcessService(SpLogger spLogger, CoreCache cache)
-    : base(spLogger, (CacheBase) cache)
+    : base(spLogger, cache)
   {
     this._cache = cache;
   }
@@ -92,8 +92,8 @@ internal class ProcessService : ProcessBase
       // Everything from "/enrollment" on is masked in the log so the token is not written out.
       int enrollmentIndex = ProcessArgs.IndexOf("/enrollment", StringComparison.Ordinal);
       this._logger.LogInfo("Process Arguments = " + (enrollmentIndex < 0 ? ProcessArgs : ProcessArgs.Substring(0, enrollmentIndex) + "/enrollment ***"));
-      process.OutputDataReceived += new DataReceivedEventHandler(this.OnOutputDataReceived);
-      process.ErrorDataReceived += new DataReceivedEventHandler(this.OnErrorDataReceived);
+      process.OutputDataReceived += this.OnOutputDataReceived;
+      process.ErrorDataReceived += this.OnErrorDataReceived;
       process.Start();
       process.BeginOutputReadLine();
       process.BeginErrorReadLine();
@@ -108,8 +108,8 @@ internal class ProcessService : ProcessBase
     }
     finally
     {
-      process.OutputDataReceived -= new DataReceivedEventHandler(this.OnOutputDataReceived);
-      process.ErrorDataReceived -= new DataReceivedEventHandler(this.OnErrorDataReceived);
+      process.OutputDataReceived -= this.OnOutputDataReceived;
+      process.ErrorDataReceived -= this.OnErrorDataReceived;
       process.Dispose();
     }
   }

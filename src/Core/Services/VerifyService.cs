@@ -22,7 +22,7 @@ namespace Solvelia.Installer.AppStart.Core.Services
         /// </summary>
         /// <param name="process"></param>
         /// <returns></returns>
-        private static X509Certificate2 GetProcessCertificate(ref Process process)
+        private static X509Certificate2 GetProcessCertificate(Process process)
         {
             X509Certificate certificate = X509Certificate.CreateFromSignedFile(process.MainModule.FileName ?? throw new FileNotFoundException("Failed get zertifiacte from file, process = '" + process.ProcessName + "'"));
             return new X509Certificate2(certificate);
@@ -40,8 +40,7 @@ namespace Solvelia.Installer.AppStart.Core.Services
             FileLogger.LogInfo("Verifying file path = '" + path + "'");
 
             X509Certificate certificate = X509Certificate.CreateFromSignedFile(path);
-            Process process = Process.GetCurrentProcess();
-            X509Certificate2 processCert = GetProcessCertificate(ref process);
+            X509Certificate2 processCert = GetProcessCertificate(Process.GetCurrentProcess());
 
             var fileX509 = new X509Certificate2(certificate);
 

@@ -32,9 +32,9 @@ internal abstract class UpdateServiceBase
 
   protected abstract void HandleProgressChanged();
 
-  private void RegisterEvents() => this._cache.ProgressChanged += new Action(this.OnProgressChanged);
+  private void RegisterEvents() => this._cache.ProgressChanged += this.OnProgressChanged;
 
-  private void UnregisterEvents() => this._cache.ProgressChanged -= new Action(this.OnProgressChanged);
+  private void UnregisterEvents() => this._cache.ProgressChanged -= this.OnProgressChanged;
 
   private void OnProgressChanged() => this.HandleProgressChanged();
 
@@ -86,7 +86,7 @@ internal abstract class UpdateServiceBase
     else if (System.Windows.Application.Current.Dispatcher.CheckAccess())
       System.Windows.Application.Current.Shutdown(this._cache.ExitCode);
     else
-      System.Windows.Application.Current.Dispatcher.Invoke((Action) (() => System.Windows.Application.Current.Shutdown(this._cache.ExitCode)));
+      System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Application.Current.Shutdown(this._cache.ExitCode));
   }
 
   public void Execute()

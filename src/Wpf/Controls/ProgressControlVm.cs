@@ -120,9 +120,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             // portable one later.
             InstallCommand = installCommand.Invoke(ExceptionCallback);
 
-#pragma warning disable CS8625 // Ein NULL-Literal kann nicht in einen Non-Nullable-Verweistyp konvertiert werden.
             Initialize();
-#pragma warning restore CS8625 // Ein NULL-Literal kann nicht in einen Non-Nullable-Verweistyp konvertiert werden.
         }
 
         #endregion Ctor

@@ -95,12 +95,12 @@ internal class WelcomeControlVm : VmBase
 
 	private void RegisterEvents()
 	{
-		_cache.ProgressChanged += new Action(OnProgressChanged);
+		_cache.ProgressChanged += OnProgressChanged;
 	}
 
 	private void UnregisterEvents()
 	{
-		_cache.ProgressChanged -= new Action(OnProgressChanged);
+		_cache.ProgressChanged -= OnProgressChanged;
 	}
 
 	private void OnProgressChanged()

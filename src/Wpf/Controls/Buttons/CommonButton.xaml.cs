@@ -11,28 +11,28 @@ public partial class CommonButton : UserControl
 	/// <summary>
 	/// Command for the inner button. It defaults to none.
 	/// </summary>
-	public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(CommonButton), new PropertyMetadata((PropertyChangedCallback)null));
+	public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(CommonButton), new PropertyMetadata(null));
 
-	public static readonly DependencyProperty PathDataProperty = DependencyProperty.Register("PathData", typeof(Geometry), typeof(CommonButton), new PropertyMetadata((PropertyChangedCallback)null));
+	public static readonly DependencyProperty PathDataProperty = DependencyProperty.Register("PathData", typeof(Geometry), typeof(CommonButton), new PropertyMetadata(null));
 
 	/// <summary>
 	/// The text defaults to empty rather than null, so the label binding never receives null.
 	/// </summary>
-	public static readonly DependencyProperty ButtonTextProperty = DependencyProperty.Register("ButtonText", typeof(string), typeof(CommonButton), new PropertyMetadata((object)string.Empty));
+	public static readonly DependencyProperty ButtonTextProperty = DependencyProperty.Register("ButtonText", typeof(string), typeof(CommonButton), new PropertyMetadata(string.Empty));
 
 	/// <summary>
 	/// Bubbling Click, so parents can handle it like an ordinary button click.
 	/// </summary>
 	public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent("Click", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(CommonButton));
 
-	public static readonly DependencyProperty ViewBoxHeightProperty = DependencyProperty.Register("ViewBoxHeight", typeof(double), typeof(CommonButton), new PropertyMetadata((object)0.0));
+	public static readonly DependencyProperty ViewBoxHeightProperty = DependencyProperty.Register("ViewBoxHeight", typeof(double), typeof(CommonButton), new PropertyMetadata(0.0));
 
-	public static readonly DependencyProperty ViewBoxWidthProperty = DependencyProperty.Register("ViewBoxWidth", typeof(double), typeof(CommonButton), new PropertyMetadata((object)0.0));
+	public static readonly DependencyProperty ViewBoxWidthProperty = DependencyProperty.Register("ViewBoxWidth", typeof(double), typeof(CommonButton), new PropertyMetadata(0.0));
 
 	/// <summary>
 	/// The corner radius is 8 unless markup sets it.
 	/// </summary>
-	public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(double), typeof(CommonButton), new PropertyMetadata((object)8.0));
+	public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(double), typeof(CommonButton), new PropertyMetadata(8.0));
 
 	/// <summary>
 	/// These wrappers only forward to the dependency properties. Bindings set the values directly,
@@ -131,24 +131,24 @@ public partial class CommonButton : UserControl
 		InitializeComponent();
 		// Handlers are attached here and detached on Unloaded, so they stop once the control
 		// leaves the tree; Loaded attaches them again when it comes back.
-		RootButton.Click += new RoutedEventHandler(OnCommonButtonClick);
-		base.IsEnabledChanged += new DependencyPropertyChangedEventHandler(OnIsEnabledChanged);
-		base.Unloaded += new RoutedEventHandler(OnCommonButtonUnloaded);
-		base.Loaded += new RoutedEventHandler(OnCommonButtonLoaded);
+		RootButton.Click += OnCommonButtonClick;
+		IsEnabledChanged += OnIsEnabledChanged;
+		Unloaded += OnCommonButtonUnloaded;
+		Loaded += OnCommonButtonLoaded;
 	}
 
 	private void OnCommonButtonLoaded(object sender, RoutedEventArgs e)
 	{
 		// Detaching first keeps a handler from being attached twice.
 		OnCommonButtonUnloaded(sender, e);
-		RootButton.Click += new RoutedEventHandler(OnCommonButtonClick);
-		base.IsEnabledChanged += new DependencyPropertyChangedEventHandler(OnIsEnabledChanged);
-		base.Unloaded += new RoutedEventHandler(OnCommonButtonUnloaded);
+		RootButton.Click += OnCommonButtonClick;
+		IsEnabledChanged += OnIsEnabledChanged;
+		Unloaded += OnCommonButtonUnloaded;
 	}
 
 	private void OnIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
 	{
-		if(!base.IsEnabled)
+		if(!IsEnabled)
 		{
 			RootButton.Foreground = new SolidColorBrush(ColorsExtension.ConvertToColor("#FFFFFF", false));
 		}
@@ -160,16 +160,15 @@ public partial class CommonButton : UserControl
 
 	private void OnCommonButtonUnloaded(object sender, RoutedEventArgs e)
 	{
-		RootButton.Click -= new RoutedEventHandler(OnCommonButtonClick);
-		base.IsEnabledChanged -= new DependencyPropertyChangedEventHandler(OnIsEnabledChanged);
-		base.Unloaded -= new RoutedEventHandler(OnCommonButtonUnloaded);
+		RootButton.Click -= OnCommonButtonClick;
+		IsEnabledChanged -= OnIsEnabledChanged;
+		Unloaded -= OnCommonButtonUnloaded;
 	}
 
 	private void OnCommonButtonClick(object sender, RoutedEventArgs e)
 	{
 		// Re-raises the inner button's click as this control's own event, with this control as the
 		// source.
-		RoutedEventArgs args = new RoutedEventArgs(ClickEvent);
-		RaiseEvent(args);
+		RaiseEvent(new RoutedEventArgs(ClickEvent));
 	}
 }

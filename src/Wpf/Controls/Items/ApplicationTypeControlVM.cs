@@ -68,7 +68,7 @@ internal class ApplicationTypeControlVm : VmBase
 	{
 		// The cache can change the path outside this setter, so the binding is refreshed on its
 		// event.
-		_coreCache.PortableDownloadPathChanged += new Action(OnPortablePathChanged);
+		_coreCache.PortableDownloadPathChanged += OnPortablePathChanged;
 	}
 
 	private void OnPortablePathChanged()
@@ -78,7 +78,7 @@ internal class ApplicationTypeControlVm : VmBase
 
 	private void UnregisterEvents()
 	{
-		_coreCache.PortableDownloadPathChanged -= new Action(OnPortablePathChanged);
+		_coreCache.PortableDownloadPathChanged -= OnPortablePathChanged;
 	}
 
 	public override void Dispose() 
