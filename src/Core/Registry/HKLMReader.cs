@@ -5,7 +5,7 @@ using System;
 
 namespace Solvelia.Installer.AppStart.Core.Registry
 {
-        public static class HKLMReader
+    public static class HKLMReader
     {
         /// <summary>
         /// Gets the value from registry HKEY_LOCAL_MACHINE\SOFTWARE\Solvelia VPN Client\AppGuid

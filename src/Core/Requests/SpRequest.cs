@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Solvelia.Installer.AppStart.Core.Requests
 {
-        internal class SpRequest : DownloaderBase
+    internal class SpRequest : DownloaderBase
     {
         #region Fields
         private readonly CacheBase _cache;

@@ -27,8 +27,8 @@ namespace Solvelia.Installer.AppStart {
             DispatcherUnhandledException += OnDispatcherUnhandledException;
             var osArchService = new Core.Services.OsArchService(_coreCache);
             if (!osArchService.GetOSArch()) {
-                Solvelia.Installer.AppStart.Logging.FileLogger.LogError("Failed to initialize OS arch, exiting application");
-                Solvelia.Installer.AppStart.Utils.ConsoleManager.WriteError("Failed to initialize OS arch cache, exiting application");
+                Logging.FileLogger.LogError("Failed to initialize OS arch, exiting application");
+                Utils.ConsoleManager.WriteError("Failed to initialize OS arch cache, exiting application");
                 Shutdown(13011);
                 return;
             }
@@ -92,8 +92,8 @@ namespace Solvelia.Installer.AppStart {
             DispatcherUnhandledException += OnDispatcherUnhandledException;
             var osArchService = new Core.Services.OsArchService(_updateCache);
             if (!osArchService.GetOSArch()) {
-                Solvelia.Installer.AppStart.Logging.FileLogger.LogError("Failed to initialize OS arch, exiting application");
-                Solvelia.Installer.AppStart.Utils.ConsoleManager.WriteError("Failed to initialize OS arch cache, exiting application");
+                Logging.FileLogger.LogError("Failed to initialize OS arch, exiting application");
+                Utils.ConsoleManager.WriteError("Failed to initialize OS arch cache, exiting application");
                 Shutdown(13011);
                 return;
             }
