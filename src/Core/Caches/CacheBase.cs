@@ -214,7 +214,7 @@ namespace Solvelia.Installer.AppStart.Core.Caches
         /// Sets the latest release object
         /// </summary>
         /// <param name="responseBytes"></param>
-        public void SetLastRelease(ref byte[] responseBytes)
+        public void SetLatestRelease(ref byte[] responseBytes)
         {
             try
             {

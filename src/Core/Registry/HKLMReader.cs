@@ -14,16 +14,16 @@ namespace Solvelia.Installer.AppStart.Core.Registry
         public static string GetMachineId()
         {
             RegistryKey? localMachineKey = null;
-            RegistryKey? hardwareKey = null;
+            RegistryKey? clientKey = null;
 
             try
             {
                 localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                hardwareKey = localMachineKey.OpenSubKey(@"SOFTWARE\Solvelia VPN Client", false);
-                if (hardwareKey == null)
+                clientKey = localMachineKey.OpenSubKey(@"SOFTWARE\Solvelia VPN Client", false);
+                if (clientKey == null)
                     return Guid.NewGuid().ToString().ToUpper();
 
-                string? appGuid = hardwareKey.GetValue("AppGuid") as string;
+                string? appGuid = clientKey.GetValue("AppGuid") as string;
 
                 if (appGuid == null)
                     appGuid = Guid.NewGuid().ToString().ToUpper();
@@ -39,7 +39,7 @@ namespace Solvelia.Installer.AppStart.Core.Registry
             }
             finally
             {
-                hardwareKey?.Close();
+                clientKey?.Close();
                 localMachineKey?.Close();
             }
         }

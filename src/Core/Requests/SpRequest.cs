@@ -136,7 +136,7 @@ namespace Solvelia.Installer.AppStart.Core.Requests
                 _cache.SetProgress(ProgressStatus.RequestStarted, MessageCodes.RequestStarted);
                 byte[] response = await InternalLatestReleaseAsync();
 
-                _cache.SetLastRelease(ref response);
+                _cache.SetLatestRelease(ref response);
                 GetAssets();
 
                 _cache.SetProgress(ProgressStatus.RequestCompleted, MessageCodes.RequestCompleted);

@@ -83,15 +83,15 @@ internal class ProcessService : ProcessBase
 
   private void ExecuteInstallerProcess()
   {
-    var (ProcessName, ProcessArgs) = this.GetProcessInformations();
-    this._logger.LogInfo("Process to execute: '" + ProcessName + "'");
-    Process process = CreateEXEProcess(ProcessName, ProcessArgs);
+    var (processName, processArgs) = this.GetProcessInformations();
+    this._logger.LogInfo("Process to execute: '" + processName + "'");
+    Process process = CreateEXEProcess(processName, processArgs);
     try
     {
       this._logger.LogInfo("Starting installation process...");
       // Everything from "/enrollment" on is masked in the log so the token is not written out.
-      int enrollmentIndex = ProcessArgs.IndexOf("/enrollment", StringComparison.Ordinal);
-      this._logger.LogInfo("Process Arguments = " + (enrollmentIndex < 0 ? ProcessArgs : ProcessArgs.Substring(0, enrollmentIndex) + "/enrollment ***"));
+      int enrollmentIndex = processArgs.IndexOf("/enrollment", StringComparison.Ordinal);
+      this._logger.LogInfo("Process Arguments = " + (enrollmentIndex < 0 ? processArgs : processArgs.Substring(0, enrollmentIndex) + "/enrollment ***"));
       process.OutputDataReceived += this.OnOutputDataReceived;
       process.ErrorDataReceived += this.OnErrorDataReceived;
       process.Start();

@@ -78,7 +78,7 @@ namespace Solvelia.Installer.AppStart.Core.ValueObjects
     { 
       get => GetIndeterminate(); 
     }
-    public double OverAllProgress { get; private set; }
+    public double OverallProgress { get; private set; }
     public ProgressStatus Status { get; set; }
     public MessageCodes StatusCode { get; set; }
     public string ProgressText 
@@ -118,13 +118,13 @@ namespace Solvelia.Installer.AppStart.Core.ValueObjects
       // if we have a percentage value, we want to use this
       if(percentage != 0)
       {
-        OverAllProgress = percentage;
+        OverallProgress = percentage;
         return;
       }
 
       if(_percentageMap.TryGetValue(Status, out double progress))
       {
-        OverAllProgress = progress;
+        OverallProgress = progress;
       }
     }
   }

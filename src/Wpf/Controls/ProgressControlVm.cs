@@ -65,7 +65,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             } 
         }
 
-        public double Progress => _cache.Progress.OverAllProgress;
+        public double Progress => _cache.Progress.OverallProgress;
 
         public bool IsIndeterminate => _cache.Progress.IsIndeterminate;
 
@@ -155,7 +155,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             _appState.CurrentModal = new ErrorMessageModalVm(() => { return new CloseModalCommand(_appState, FileLogger.LogException); }, ErrorTypes.ERROR_FAILURE, ex.Message);
         }
 
-        private void HandleImportMessage()
+        private void HandleErrorMessage()
         {
             // The condition sends every error except ImportFailed to the inline message, and
             // ImportFailed only to a warning modal. Both paths read Exception.Message, so
@@ -185,7 +185,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
         {
             // Runs before the status branches so the button is disabled for every running step,
             // whichever branch handles the message.
-            HandleButtonVisibility(_cache.Progress.Status);
+            HandleInstallButtonIsEnabled(_cache.Progress.Status);
 
             // Skipped while the request is still running. After that, a release name of length
             // zero falls back to the localized Unknown text. A null name would throw here.
@@ -198,7 +198,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
             }
             else if (_cache.Progress.Status == ProgressStatus.Error)
             {
-                HandleImportMessage();
+                HandleErrorMessage();
             }
             else if (_cache.Progress.Status == ProgressStatus.InstallationCompleted)
             {
@@ -291,7 +291,7 @@ namespace Solvelia.Installer.AppStart.Wpf.Controls
         /// The button is disabled during each running step and enabled for every other status,
         /// including errors and completions, so a failed run can be retried.
         /// </summary>
-        private void HandleButtonVisibility(ProgressStatus progressStatus)
+        private void HandleInstallButtonIsEnabled(ProgressStatus progressStatus)
         {
             switch (progressStatus) {
                 case ProgressStatus.InstallationStarted:
