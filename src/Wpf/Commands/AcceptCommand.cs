@@ -8,10 +8,10 @@ internal class AcceptCommand : CommandBase
 {
 	private readonly INavigator _navigator;
 
-	public AcceptCommand(INavigator mainWindowVm, Action<Exception> executingException)
+	public AcceptCommand(INavigator navigator, Action<Exception> executingException)
 		: base(executingException)
 	{
-		_navigator = mainWindowVm;
+		_navigator = navigator;
 	}
 
 	protected override Task ExecuteAsync(object parameter)

@@ -52,9 +52,9 @@ public abstract class CommandBase : ICommand
 		{ 
 			await ExecuteAsync(parameter); 
 		}
-		catch (Exception obj) 
+		catch (Exception ex) 
 		{ 
-			_executingException?.Invoke(obj); 
+			_executingException?.Invoke(ex); 
 		}
 		// Reached after both success and failure, because every exception is caught above.
 		Executing = false;

@@ -55,10 +55,10 @@ internal class ApplicationTypeControlVm : VmBase
 
 	public ICommand OpenDirectoryPathDialogCommand { get; }
 
-	public ApplicationTypeControlVm(CoreCache coreCache, AppState appState, Func<Action<Exception>, ICommand> openFileDialogCommand)
+	public ApplicationTypeControlVm(CoreCache coreCache, AppState appState, Func<Action<Exception>, ICommand> openFolderDialogCommand)
 	{
 		// A default extraction path is prepared before the view first reads PortablePath.
-		_coreCache = coreCache; _coreCache.InitializePortableExtractionPath(); _appState = appState; OpenDirectoryPathDialogCommand = openFileDialogCommand(ExceptionCallback); RegisterEvents();
+		_coreCache = coreCache; _coreCache.InitializePortableExtractionPath(); _appState = appState; OpenDirectoryPathDialogCommand = openFolderDialogCommand(ExceptionCallback); RegisterEvents();
 	}
 
 	private void ExceptionCallback(Exception ex) 
